@@ -1,0 +1,23 @@
+using System.Windows;
+
+namespace WxDriver
+{
+
+    /// <summary>
+    /// App.xaml 的交互逻辑
+    /// </summary>
+    public partial class App : Application
+    {
+        /// <summary>
+        /// Installation runs asynchronously, so the message can appear before pnputil finishes
+        /// importing.
+        /// </summary>
+        private void App_OnStartup(object sender, StartupEventArgs e)
+        {
+            var helper = new DriverHelper();
+            helper.StartInstallDriver();
+            MessageBox.Show("驱动安装完成");
+            Application.Current.Shutdown(-1);
+        }
+    }
+}
