@@ -8,10 +8,6 @@ namespace WxDriver
     /// </summary>
     public partial class App : Application
     {
-        /// <summary>
-        /// Installation runs asynchronously, so the message can appear before pnputil finishes
-        /// importing.
-        /// </summary>
         private void App_OnStartup(object sender, StartupEventArgs e)
         {
             var helper = new DriverHelper();

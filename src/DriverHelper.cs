@@ -84,9 +84,10 @@ namespace WxDriver
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.RedirectStandardOutput = true;
+                process.OutputDataReceived += process_OutputDataReceived;
                 process.Start();
                 process.BeginOutputReadLine();
-                process.OutputDataReceived += process_OutputDataReceived;
+                process.WaitForExit();
 
             }
             catch (Exception e)
