@@ -11,9 +11,13 @@ namespace WxDriver
         private void App_OnStartup(object sender, StartupEventArgs e)
         {
             var helper = new DriverHelper();
-            helper.StartInstallDriver();
+            if (!helper.StartInstallDriver())
+            {
+                Application.Current.Shutdown(-1);
+                return;
+            }
             MessageBox.Show("驱动安装完成");
-            Application.Current.Shutdown(-1);
+            Application.Current.Shutdown();
         }
     }
 }

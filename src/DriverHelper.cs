@@ -19,10 +19,10 @@ namespace WxDriver
             Environment.GetFolderPath(
                 Environment.SpecialFolder.ApplicationData), "WxDriver");
 
-        public void StartInstallDriver()
+        public bool StartInstallDriver()
         {
             GetResource();
-            InstallDriver();
+            return InstallDriver();
         }
 
         public void GetResource()
@@ -32,24 +32,23 @@ namespace WxDriver
                 Directory.CreateDirectory(ApplicationData);
             }
 
-            // Unpacks only when all three files are missing. FileMode.CreateNew throws if any file
-            // already exists.
+            // Unpacks all three files again when any of them is missing.
             if ((!File.Exists(ApplicationData + "\\Driver.zip")
-                 & (!File.Exists(ApplicationData + "\\7z.exe")))
-                & (!File.Exists(ApplicationData + "\\7z.dll")))
+                 | (!File.Exists(ApplicationData + "\\7z.exe")))
+                | (!File.Exists(ApplicationData + "\\7z.dll")))
             {
                 var bytes = Properties.Resources.Driver;
-                var fs = new FileStream(ApplicationData + "\\Driver.zip", FileMode.CreateNew);
+                var fs = new FileStream(ApplicationData + "\\Driver.zip", FileMode.Create);
                 fs.Write(bytes, 0, bytes.Length);
                 fs.Close();
 
                 var bytes1 = Properties.Resources._7z;
-                var fs1 = new FileStream(ApplicationData + "\\7z.dll", FileMode.CreateNew);
+                var fs1 = new FileStream(ApplicationData + "\\7z.dll", FileMode.Create);
                 fs1.Write(bytes1, 0, bytes1.Length);
                 fs1.Close();
 
                 var bytes2 = Properties.Resources._7z1;
-                var fs2 = new FileStream(ApplicationData + "\\7z.exe", FileMode.CreateNew);
+                var fs2 = new FileStream(ApplicationData + "\\7z.exe", FileMode.Create);
                 fs2.Write(bytes2, 0, bytes2.Length);
                 fs2.Close();
             }
@@ -72,7 +71,7 @@ namespace WxDriver
             }
         }
 
-        public void InstallDriver()
+        public bool InstallDriver()
         {
             try
             {
@@ -88,11 +87,13 @@ namespace WxDriver
                 process.Start();
                 process.BeginOutputReadLine();
                 process.WaitForExit();
-
+                process.Close();
+                return true;
             }
             catch (Exception e)
             {
                 MessageBox.Show(e.ToString());
+                return false;
             }
         }
 
