@@ -8,6 +8,10 @@ namespace WxDriver
     /// </summary>
     public partial class App : Application
     {
+        /// <summary>
+        /// Installation waits for pnputil, so the message appears after the import; exit code -1 means pnputil
+        /// could not start.
+        /// </summary>
         private void App_OnStartup(object sender, StartupEventArgs e)
         {
             var helper = new DriverHelper();

@@ -32,7 +32,8 @@ namespace WxDriver
                 Directory.CreateDirectory(ApplicationData);
             }
 
-            // Unpacks all three files again when any of them is missing.
+            // Unpacks all three files when any of them is missing. FileMode.Create replaces any file that
+            // already exists.
             if ((!File.Exists(ApplicationData + "\\Driver.zip")
                  | (!File.Exists(ApplicationData + "\\7z.exe")))
                 | (!File.Exists(ApplicationData + "\\7z.dll")))
