@@ -68,7 +68,7 @@ namespace WxDriver
                 // before any import starts.
                 Interaction.Shell(
                     "cmd /c \"\"" + ApplicationData +
-                    "\\7z\" x \"" + ApplicationData + "\\Driver.zip\" -o\"" + ApplicationData + "\"\"", 0, true);
+                    "\\7z\" x \"" + ApplicationData + "\\Driver.zip\" -o\"" + ApplicationData + "\"\"", AppWinStyle.Hide, true);
             }
         }
 
